@@ -81,6 +81,12 @@ internal static class RecoilCapturePatch
     internal static void Initialize() { if (rotationField == null || positionField == null) throw new MissingFieldException("PlayerLook recoil offset fields were not found."); }
 
     static float ReadZ(System.Reflection.FieldInfo field, PlayerLook look) => ((Vector3)field.GetValue(look)).z;
+    [HarmonyPrefix]
+    static void Prefix(PlayerLook __0, out Vector3 __state)
+    {
+        // x and y: roll and forward/back kick before this shot; z marks a capture.
+        __state = Plugin.Enabled() && Plugin.DisableRecoilCameraShake() && __0 ? new Vector3(ReadZ(rotationField, __0), ReadZ(positionField, __0), 1f) : Vector3.zero;
+    }
     [HarmonyPostfix, HarmonyPriority(Priority.First)]
     static void Postfix(PlayerLook __0, Vector3 __state)
     {
@@ -104,6 +110,16 @@ internal static class RecoilCapturePatch
 [HarmonyPatch(typeof(PlayerLook), "HandleCameraControl")]
 internal static class CameraControlPatch
 {
+    [HarmonyPrefix]
+    static void Prefix(PlayerLook __instance, out Vector4 __state, ref Vector3 ___addRotation, ref Vector3 ___addPositionLocal, ref float ___headAnimationWeight, ref float ___targetHeadAnimationWeight, ref float ___stopHeadWeightOverrideTime)
+    {
+        __state = default; if (!Plugin.Enabled()) return;
+        // This frame's recoil roll and kick come out; pitch and yaw, the aim recoil, stay.
+        ___addRotation -= RecoilCapturePatch.Rotation(__instance); ___addPositionLocal -= RecoilCapturePatch.Position(__instance);
+        // The camera stops following the head; PreserveCrouchHeight keeps an active crouch/slide override.
+        __state = new Vector4(___headAnimationWeight, ___targetHeadAnimationWeight, ___stopHeadWeightOverrideTime, 1f);
+        ___headAnimationWeight = 0f; ___targetHeadAnimationWeight = 0f; if (!Plugin.PreserveHeight()) ___stopHeadWeightOverrideTime = 0f;
+    }
     [HarmonyFinalizer]
     static void Finalizer(Vector4 __state, ref float ___headAnimationWeight, ref float ___targetHeadAnimationWeight, ref float ___stopHeadWeightOverrideTime)
     {
@@ -135,6 +151,14 @@ internal static class LandingPatch { [HarmonyPrefix] static bool Prefix() => !Pl
 [HarmonyPatch(typeof(PlayerLook), "UpdateCameraFOV")]
 internal static class FovPatch
 {
+    [HarmonyPrefix]
+    static void Prefix(out Vector2 __state, ref float ___fovPulse, float ___baseFov)
+    {
+        __state = Vector2.zero; if (!Plugin.Enabled()) return;
+        if (Plugin.DisableFov()) ___fovPulse = 0f;
+        // The aim blend still runs; the finalizer keeps the base FOV plus any pulse left.
+        if (Plugin.DisableAimFov()) __state = new Vector2(___baseFov + ___fovPulse, 1f);
+    }
     [HarmonyFinalizer]
     static void Finalizer(Vector2 __state, ref float ____fov)
     {

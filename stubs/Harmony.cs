@@ -1,0 +1,4 @@
+// Stand-in for HarmonyX's Harmony.UnpatchSelf, which Lib.Harmony lacks: it removes this instance's patches only.
+namespace HarmonyLib;
+
+public static class HarmonyExtensions { public static void UnpatchSelf(this Harmony harmony) => harmony.UnpatchAll(harmony.Id); }
