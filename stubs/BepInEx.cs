@@ -10,7 +10,7 @@ using BepInEx.Configuration;
 
 namespace BepInEx
 {
-    public sealed class BepInPlugin(string guid, string name, string version) : Attribute { public string GUID = guid, Name = name, Version = version; }
+    public sealed class BepInPlugin : Attribute { public string GUID, Name; public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; } }
     public sealed class BepInProcess : Attribute { public BepInProcess(string processName) { } }
     public sealed class BepInDependency : Attribute { public enum DependencyFlags { SoftDependency = 2 } public BepInDependency(string guid, DependencyFlags flags) { } }
     public sealed class ManualLogSource(string name)
